@@ -42,12 +42,14 @@ namespace Host
                 {
                     Console.WriteLine("  Product requirement: " + oProxy.ProductIsRequirement(sID, iProduct));
                 }
-                Console.WriteLine("  SupportsConfiguration: " + oProxy.SupportsConfiguration(sID) + ", SupportsUsageStatistics: " + oProxy.SupportsUsageStatistics(sID));
-                if (oProxy.SupportsConfiguration(sID))
+                bool bConfiguration = oProxy.SupportsConfiguration(sID);
+                bool bUsageStatistics = oProxy.SupportsUsageStatistics(sID);
+                Console.WriteLine("  SupportsConfiguration: " + bConfiguration + ", SupportsUsageStatistics: " + bUsageStatistics);
+                if (bConfiguration)
                 {
                     Console.WriteLine("  InvokeConfiguration: " + oProxy.InvokeConfiguration(0, sID, null));
                 }
-                if (oProxy.SupportsUsageStatistics(sID))
+                if (bUsageStatistics)
                 {
                     Console.WriteLine("  InvokeUsageStatistics: " + oProxy.InvokeUsageStatistics(0, sID, null));
                 }
