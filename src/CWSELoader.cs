@@ -214,21 +214,17 @@ namespace WSECore
                     moAppDomain = null;
                     moRemoteLoader = null;
                     moRemoteLoaderProxy = null;
-
+                    mbLoadedState = false;
                 }
                 catch (CannotUnloadAppDomainException)
                 {
-                    // This could happen if the assemblies are still writelocked, so we'll just fail silently here
+                    // This could happen if the assemblies are still writelocked, so we'll just fail silently here.
+                    // The domain stays loaded, so its catalog is loaded again and a later call can retry.
+                    moRemoteLoaderProxy.LoadAssemblies();
                 }
                 catch (Exception ex)
                 {
                     throw ex;
-                }
-                finally
-                {
-                    // The flag is cleared even when the unload fails. The old domain reference is
-                    // then kept, but further UnloadAssemblies calls do nothing.
-                    mbLoadedState = false;
                 }
             }
         }
@@ -275,10 +271,9 @@ namespace WSECore
             // Need to use the \\custom\\ rather then then \\WSE\\ for the ApplicationBase.
             if (mbCOMClient)
             {
-                // Lowercases the whole path and replaces every "\wse" in it, not just the last
-                // folder. For example, "C:\App\WSE" becomes "c:\app\custom", and "C:\wsetools\WSE"
-                // becomes "c:\customtools\custom".
-                oSetup.ApplicationBase = Strings.Replace(Strings.LCase(msWSEFolder), "\\wse", "\\custom", 1, -1, Microsoft.VisualBasic.CompareMethod.Binary);
+                // Lowercases the whole path and replaces every folder named "wse" in it. For example,
+                // "C:\App\WSE" becomes "c:\app\custom\", and "C:\wsetools\WSE" becomes "c:\wsetools\custom\".
+                oSetup.ApplicationBase = Strings.Replace(Strings.LCase(msWSEFolder) + "\\", "\\wse\\", "\\custom\\", 1, -1, Microsoft.VisualBasic.CompareMethod.Binary);
                 oSetup.PrivateBinPath = msWSEFolder;
             }
             else
@@ -303,10 +298,15 @@ namespace WSECore
                 // The new domain must be able to find WSECore from its ApplicationBase or
                 // PrivateBinPath.
                 moRemoteLoader = (CRemoteLoader)moAppDomain.CreateInstanceAndUnwrap("WSECore", "WSECore.CRemoteLoader");
+                // The LeaseTime set above holds in this domain only, so the loader's own lease is renewed to a year
+                ((ILease)moRemoteLoader.GetLifetimeService()).Renew(TimeSpan.FromDays(365));
                 moRemoteLoader.Init(msWSEFolder);
             }
             catch (Exception ex)
             {
+                // Without its loader the new domain is of no use, so it is unloaded first
+                AppDomain.Unload(moAppDomain);
+                moAppDomain = null;
                 throw ex;
             }
             if (moRemoteLoader != null)

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Remoting.Lifetime;
 using Xunit;
 
 namespace WSECore.Tests
@@ -26,6 +28,12 @@ namespace WSECore.Tests
             return sFolder;
         }
 
+        // A private field of the loader, for what its members don't show
+        private static object Field(object oLoader, string sName)
+        {
+            return typeof(CWSELoader).GetField(sName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oLoader);
+        }
+
         private static IBBWebServiceExtensionProxy InitLoader(string sFolder)
         {
             CWSELoader oLoader = new CWSELoader();
@@ -46,6 +54,13 @@ namespace WSECore.Tests
             Assert.Equal(WSEExtensionTypes.Menu, oProxy.ExtensionType(SAMPLE_ID));
             Assert.Equal("", oProxy.ID(1));
             Assert.DoesNotContain(AppDomain.CurrentDomain.GetAssemblies(), oAssembly => oAssembly.GetName().Name == "SampleExtension");
+            // The loader outlives the five-minute lease that its domain gives by default
+            Assert.True(((ILease)((MarshalByRefObject)Field(oProxy, "moRemoteLoader")).GetLifetimeService()).CurrentLeaseTime > TimeSpan.FromDays(1));
+
+            // Without WSECore.dll the loader can't start, and its new domain is unloaded, not kept
+            CWSELoader oFailed = new CWSELoader();
+            Assert.Throws<FileNotFoundException>(() => oFailed.Init(CopyDlls(NewFolder())));
+            Assert.Null(Field(oFailed, "moAppDomain"));
         }
 
         [Fact]
@@ -103,6 +118,14 @@ namespace WSECore.Tests
             IBBWebServiceExtensionProxy oProxy = new CWSELoader();
 
             oProxy.InitCom(sParent + "\\WSE");
+            Assert.Equal(1, oProxy.Count());
+
+            // Only the folder named WSE becomes custom, where WSECore.dll is found here
+            sParent = NewFolder();
+            CopyDlls(Path.Combine(sParent, "wsetools", "custom"), "WSECore.dll");
+            CopyDlls(Path.Combine(sParent, "wsetools", "WSE"), "SampleExtension.dll");
+            oProxy = new CWSELoader();
+            oProxy.InitCom(sParent + "\\wsetools\\WSE");
             Assert.Equal(1, oProxy.Count());
         }
     }
