@@ -1,8 +1,6 @@
 using System;
-using System.Linq;
 using System.Runtime.Remoting.Lifetime;
 using System.Reflection;
-using System.Security.Policy;
 using System.Runtime.InteropServices;
 using Microsoft.VisualBasic;
 
@@ -266,8 +264,6 @@ namespace WSECore
             // We need to reload the loader each time we cleanup the AppDomain or else IIS hangs onto the last AppDomain
             moAppListen = AppDomain.CurrentDomain;
             oSetup = new AppDomainSetup();
-
-            oSetup = new AppDomainSetup();
             // Need to use the \\custom\\ rather then then \\WSE\\ for the ApplicationBase.
             if (mbCOMClient)
             {
@@ -292,7 +288,7 @@ namespace WSECore
                 sFriendlyName = "WebServiceLoader";
             }
 
-            moAppDomain = AppDomain.CreateDomain(sFriendlyName, (Evidence)null, oSetup);
+            moAppDomain = AppDomain.CreateDomain(sFriendlyName, null, oSetup);
             try
             {
                 // The new domain must be able to find WSECore from its ApplicationBase or
