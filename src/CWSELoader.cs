@@ -63,7 +63,7 @@ namespace WSECore
         /// Hidden from COM; COM clients call InitCom, which selects the \custom ApplicationBase and
         /// the COM friendly name.
         /// </summary>
-        [System.Runtime.InteropServices.ComVisible(false)]
+        [ComVisible(false)]
         public void Init(String sWSEFolder)
         {
             mbCOMClient = false;
@@ -199,7 +199,7 @@ namespace WSECore
 
         void IBBWebServiceExtensionProxy.UnloadAssemblies()
         {
-            if (mbLoadedState & !(moAppDomain == null))
+            if (mbLoadedState && moAppDomain != null)
             {
                 try
                 {
@@ -264,12 +264,12 @@ namespace WSECore
             // We need to reload the loader each time we cleanup the AppDomain or else IIS hangs onto the last AppDomain
             moAppListen = AppDomain.CurrentDomain;
             oSetup = new AppDomainSetup();
-            // Need to use the \\custom\\ rather then then \\WSE\\ for the ApplicationBase.
+            // Need to use the \\custom\\ rather than \\WSE\\ for the ApplicationBase.
             if (mbCOMClient)
             {
                 // Lowercases the whole path and replaces every folder named "wse" in it. For example,
                 // "C:\App\WSE" becomes "c:\app\custom\", and "C:\wsetools\WSE" becomes "c:\wsetools\custom\".
-                oSetup.ApplicationBase = Strings.Replace(Strings.LCase(msWSEFolder) + "\\", "\\wse\\", "\\custom\\", 1, -1, Microsoft.VisualBasic.CompareMethod.Binary);
+                oSetup.ApplicationBase = Strings.Replace(Strings.LCase(msWSEFolder) + "\\", "\\wse\\", "\\custom\\");
                 oSetup.PrivateBinPath = msWSEFolder;
             }
             else
