@@ -33,9 +33,9 @@ namespace WSECore
             return Extension(sId).AdditionalFileCount();
         }
 
-        public string AdditionalFileName(string sId, int iFileInex)
+        public string AdditionalFileName(string sId, int iFileIndex)
         {
-            return Extension(sId).AdditionalFileName(iFileInex);
+            return Extension(sId).AdditionalFileName(iFileIndex);
         }
 
         public int Count()

@@ -85,9 +85,9 @@ namespace WSECore
             return moRemoteLoaderProxy.AdditionalFileCount(sId);
         }
 
-        string IBBWebServiceExtensionProxy.AdditionalFileName(string sId, int iFileInex)
+        string IBBWebServiceExtensionProxy.AdditionalFileName(string sId, int iFileIndex)
         {
-            return moRemoteLoaderProxy.AdditionalFileName(sId, iFileInex);
+            return moRemoteLoaderProxy.AdditionalFileName(sId, iFileIndex);
         }
 
         int IBBWebServiceExtensionProxy.Count()

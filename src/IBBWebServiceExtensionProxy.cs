@@ -7,7 +7,7 @@ namespace WSECore
     public interface IBBWebServiceExtensionProxy
     {
         int AdditionalFileCount(string sId);
-        string AdditionalFileName(string sId, int iFileInex);
+        string AdditionalFileName(string sId, int iFileIndex);
         int Count();
         WSEExtensionTypes ExtensionType(string sID);
         string FileName(string sID);
